@@ -16,8 +16,8 @@ namespace CMakeGen
 
 add_executable (@@@@ ""@@@@.c"")
 
-if (CMAKE_VERSION VERSION_GREATER 3.12)
-  set_property(TARGET @@@@ PROPERTY CXX_STANDARD 20)
+if (CMAKE_VERSION VERSION_GREATER_EQUAL 3.21)
+  set_property(TARGET @@@@ PROPERTY C_STANDARD 17)
 endif()
 ";
 
@@ -129,9 +129,9 @@ project (""UriOnlineJudge"")
             }
             catch (Exception ex)
             {
-                // Only the message is printed and the process still exits normally, so a failure
-                // does not show in the exit code.
+                // The message is printed and the exit code set to 1, so a failure shows to callers.
                 Console.WriteLine($"ERROR: {ex.Message}");
+                Environment.ExitCode = 1;
             }
         }
     }
