@@ -7,10 +7,10 @@ namespace CMakeGen
 {
     class Program
     {
-        private static readonly string ClangFileName = "CMakeLists.txt";
+        private static readonly string CMakeFileName = "CMakeLists.txt";
         private static readonly string Placeholder = "@@@@";
 
-        private static readonly string FileClang = 
+        private static readonly string FileCMake = 
 @"# CMakeList.txt : CMake project for @@@@, include source and define
 # project specific logic here.
 
@@ -21,7 +21,7 @@ if (CMAKE_VERSION VERSION_GREATER_EQUAL 3.21)
 endif()
 ";
 
-        private static readonly string FileClangProject = 
+        private static readonly string FileCMakeProject = 
 @"# CMakeList.txt : Top-level CMake project file, do global configuration
 # and include sub-projects here.
 
@@ -45,7 +45,7 @@ project (""UriOnlineJudge"")
             // A folder qualifies only if it already holds a CMakeLists.txt, so a fresh folder must
             // be seeded with one before the tool accepts it.
             if (Directory.Exists(path)
-                && File.Exists(Path.Combine(path, ClangFileName)))
+                && File.Exists(Path.Combine(path, CMakeFileName)))
             {
                 return true;
             }
@@ -86,7 +86,7 @@ project (""UriOnlineJudge"")
             return true;
         }
 
-        private static bool IsValidClangSubdir(string dir)
+        private static bool IsValidCMakeSubdir(string dir)
         {
             // An empty folder name counts as digits only, so any subfolder whose name has no
             // non-digit character is treated as a problem folder.
@@ -103,21 +103,21 @@ project (""UriOnlineJudge"")
 
                 foreach (var sub in subs)
                 {
-                    if (IsValidClangSubdir(sub))
+                    if (IsValidCMakeSubdir(sub))
                     {
                         var problemId = Path.GetFileName(sub);
                         list.Add(problemId);
 
                         // Overwrites any existing per-problem script; the folder name becomes
                         // target name, source file name and project label.
-                        File.WriteAllText(Path.Combine(sub, ClangFileName),
-                            FileClang.Replace(Placeholder, problemId));
+                        File.WriteAllText(Path.Combine(sub, CMakeFileName),
+                            FileCMake.Replace(Placeholder, problemId));
                     }
                 }
 
                 // The template ends with a newline, so the first add_subdirectory line starts on
                 // its own line.
-                var out_ = new StringBuilder(FileClangProject);                
+                var out_ = new StringBuilder(FileCMakeProject);                
                 // Subfolders appear in the order the file system returned them; no sorting is
                 // done.
                 foreach (var problemId in list)
@@ -125,7 +125,7 @@ project (""UriOnlineJudge"")
                     out_.AppendLine($"add_subdirectory (\"{problemId}\")");
                 }
 
-                File.WriteAllText(Path.Combine(dir, ClangFileName), out_.ToString());
+                File.WriteAllText(Path.Combine(dir, CMakeFileName), out_.ToString());
             }
             catch (Exception ex)
             {
